@@ -43,11 +43,11 @@ namespace IniFile
          // Catch exceptions to avoid Repair, Send Error etc. from Windows to be presented to user.
          try
          {
-            // If, file name doesn't contain "\" assume that the ini file should lie in the "Program Files" (common apps data) folder
-            if (!sFile.Contains(@"\"))
+            // If the file name doesn't contain the directory separator ("\" on Windows, "/" on Linux), assume that the ini file should lie in the "Program Files" (common apps data) folder
+            if (!sFile.Contains(Path.DirectorySeparatorChar))
             {
                string sProgramFilesDataDir = ProgramDataDir();
-               if (! File.Exists(sProgramFilesDataDir + @"\" + sFile))
+               if (! File.Exists(sProgramFilesDataDir + Path.DirectorySeparatorChar + sFile))
                {
                   if (File.Exists(sFile))
                   {
@@ -58,7 +58,7 @@ namespace IniFile
                }
                // From here on sFile is the full path in the program data folder, which Persist
                // later rewrites.
-               sFile = sProgramFilesDataDir + @"\" + sFile;
+               sFile = sProgramFilesDataDir + Path.DirectorySeparatorChar + sFile;
             }
 
             // OpenOrCreate creates an empty file on first run, so the File.Exists check below is
@@ -113,13 +113,13 @@ namespace IniFile
       {
          string sProgDataDir = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
          string sProcessName = Process.GetCurrentProcess().ProcessName;
-         string sDataDir = sProgDataDir + @"\" + sProcessName;
+         string sDataDir = sProgDataDir + Path.DirectorySeparatorChar + sProcessName;
 
          //Check if process has a .<suffix>. In that case remove this suffix.
          if (sProcessName.Contains(@"."))
          {
             sProcessName = sProcessName.Substring(0, sProcessName.IndexOf(@"."));
-            sDataDir = sProgDataDir + @"\" + sProcessName;
+            sDataDir = sProgDataDir + Path.DirectorySeparatorChar + sProcessName;
          }
 
          try
@@ -152,9 +152,9 @@ namespace IniFile
          {
             // The file is copied, not moved; the working-folder copy is left in place and never
             // overwrites an existing one.
-            if (File.Exists(sCommonAppsDataDir + @"\" + sFile) == false)
+            if (File.Exists(sCommonAppsDataDir + Path.DirectorySeparatorChar + sFile) == false)
             {
-               File.Copy(sFull, sCommonAppsDataDir + @"\" + sFile);
+               File.Copy(sFull, sCommonAppsDataDir + Path.DirectorySeparatorChar + sFile);
             }
          }
          catch (Exception Err)
