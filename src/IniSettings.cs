@@ -14,7 +14,7 @@ namespace IniFile
       System.IO.FileStream oIniFile; // Working with FileStream since not able to reopen a file in read/write mode after a StreamReader has opened the same file in Read mode
       string sFileName;
       SortedDictionary<string, string> oDict = new SortedDictionary<string, string>();
-      Regex oRegexFileSectionID = new Regex(@"^\[[A-Za-z0-9 _.]+\]$");
+      Regex oRegexFileSectionID = new Regex(@"^\[[A-Za-z0-9 _.]*\]$");
       Regex oRegexValidID = new Regex(@"^[A-Za-z0-9 _.]+$");
       NumberFormatInfo numberFormatInfo = CultureInfo.InvariantCulture.NumberFormat;
 
@@ -82,18 +82,19 @@ namespace IniFile
                   if (oRegexFileSectionID.IsMatch(s))
                   {
                      // The section stays in force for every following line until the next
-                     // bracketed header; lines before any header get the empty section, key
+                     // bracketed header; lines before any header, or after the "[]" that Persist
+                     // writes when the empty section doesn't sort first, get the empty section, key
                      // "|Name".
                      sSection = s.Substring(1, s.Length - 2);
                   }
-                  else
+                  else if (s.Contains(","))  // A line with no separator holds no setting and is skipped
                   {
                      ixSeparator = s.IndexOf(",");
                      // Split Settings into Key and Value
                      sKey = sSection + "|" + s.Substring(0, ixSeparator); // "|" as delimiter between section and key
 
-                     // REMARK: Simply add a new dictionary entry since incorrect occurrences of the same setting id will have been removed when saving
-                     oDict.Add(sKey, s.Substring(ixSeparator + 1));
+                     // REMARK: A key given twice in a section keeps its last value; saving writes each key once
+                     oDict[sKey] = s.Substring(ixSeparator + 1);
                   }
                }
             }

@@ -28,7 +28,7 @@ namespace IniFile.Tests
       public void OpenByPathReadsEachKeyAndCreatesMissingFile()
       {
          string sFile = Path.Combine(sDir, "app.ini");
-         File.WriteAllText(sFile, "Top,1\n[A]\nx,a,b,c\n\n[B]\nx,2\n");
+         File.WriteAllText(sFile, "Top,1\n[A]\nx,a,b,c\nno separator\n\n[B]\nx,2\n");
 
          IniSettings oSettings = new IniSettings(sFile);
          Assert.Equal("1", oSettings.GetStr("", "Top", null));
@@ -136,13 +136,17 @@ namespace IniFile.Tests
          oSettings.SaveStr("A", "y", "2");
          oSettings.SaveStr("A", "x", "1,5");
          oSettings.Persist();
-
          Assert.Equal(new[] { "Top,1", "[A]", "x,1,5", "y,2", "[B]", "z,3" }, File.ReadAllLines(sFile));
+
+         // A section that sorts before the empty one makes Persist write "[]" ahead of "Top"
+         oSettings.SaveStr("_C", "w", "4");
+         oSettings.Persist();
          oSettings = new IniSettings(sFile);
          Assert.Equal("1", oSettings.GetStr("", "Top", null));
          Assert.Equal("1,5", oSettings.GetStr("A", "x", null));
          Assert.Equal("2", oSettings.GetStr("A", "y", null));
          Assert.Equal("3", oSettings.GetStr("B", "z", null));
+         Assert.Equal("4", oSettings.GetStr("_C", "w", null));
       } // end PersistWritesEachSectionOnceAndReadsBack
 
 
