@@ -37,8 +37,6 @@ namespace IniFile
          int ixSeparator;
          string sKey;
          
-         string CurrWorkingDir = Environment.CurrentDirectory;
-
          // Open file, create it first if it doesn't exist
          // Catch exceptions to avoid Repair, Send Error etc. from Windows to be presented to user.
          try
